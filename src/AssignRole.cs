@@ -1,0 +1,78 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class AssignRole : MonoBehaviour
+{
+    public List<string> players = new List<string>();
+    public List<string> villgers = new List<string>();
+    public List<string> selected = new List<string>();
+    public List<string> mafia = new List<string>();
+
+    public string vengeful, doctor, wizard;
+
+    // Start is called before the first frame update
+    void Start()
+    {
+        villgers = players;
+        for (int i = 0; i < 6; i++)
+        {
+            int rand = 0;
+            while (rand == 0)
+            {
+                rand = UnityEngine.Random.Range(0, players.Count);
+                if (this.selected.Contains(players[rand]))
+                {
+                    rand = 0;
+                }
+            }
+            if (!this.selected.Contains(players[rand]))
+            {
+                this.selected.Add(players[rand]);
+                villgers.Remove(this.villgers[rand]);
+            }
+        }
+
+        //Mafia
+        for (int i = 0; i < 3; i++)
+        {
+            int rand = 0;
+            while (rand == 0)
+            {
+                rand = UnityEngine.Random.Range(0, selected.Count);
+                if (this.mafia.Contains(selected[rand]))
+                {
+                    rand = 0;
+                }
+            }
+            if (!this.mafia.Contains(selected[rand]))
+            {
+                this.mafia.Add(this.selected[rand]);
+                selected.Remove(this.selected[rand]);
+            }
+        }
+        //Mafia
+        //Wizard
+        int wizardN = Random.Range(0, selected.Count);
+        wizard = selected[wizardN];
+
+        int medicN = 0;
+        while (medicN == wizardN && medicN <= 3)
+        {
+            medicN = Random.Range(0, selected.Count);
+        }
+        doctor = selected[medicN];
+
+        int venageN = 0;
+        while (venageN == medicN && medicN <= 3 || venageN == wizardN && medicN <= 3)
+        {
+            venageN = Random.Range(0, selected.Count);
+        }
+        vengeful = selected[venageN];
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+
+    }
+}

@@ -1,0 +1,38 @@
+using UnityEngine;
+
+public class ScreenShot : MonoBehaviour
+{
+    public RenderTexture rt;
+
+    // Start is called before the first frame update
+    void Start()
+    {
+        
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        if(Input.GetKeyDown(KeyCode.F2))
+        {
+            SaveTexture();
+        }
+    }
+
+    public void SaveTexture()
+    {
+
+        byte[] bytes = toTexture2D(rt).EncodeToPNG();
+        System.IO.File.WriteAllBytes("C:/Mafia/ScreenShots/SavedScreen.png", bytes);
+
+    }
+    Texture2D toTexture2D(RenderTexture rTex)
+    {
+    Texture2D tex = new Texture2D(rTex.width, rTex.height, TextureFormat.RGB24, false);
+    // ReadPixels looks at the active RenderTexture.
+    RenderTexture.active = rTex;
+    tex.ReadPixels(new Rect(0, 0, rTex.width, rTex.height), 0, 0);
+    tex.Apply();
+    return tex;
+    }
+}
