@@ -252,7 +252,7 @@ public class PlayerController : NetworkBehaviour
 
         System.TimeSpan time = System.TimeSpan.FromSeconds(gameManager.roundTimer);
 
-        if (gameManager.currentTurn == GameManager.GameTurn.Day) {
+        if (gameManager.currentTurn == InGameManager.Turn.Assembly) {
             
             timerInfo.text = "Day";
             timerText.text = "Assembly - " + string.Format("{0:00}:{1:00}", (int)time.TotalMinutes, time.Seconds);

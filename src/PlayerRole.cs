@@ -1,0 +1,8 @@
+public enum PlayerRole
+{
+    Villager,
+    Mafia,
+    Doctor,
+    Wizard,
+    Vengeful
+}
