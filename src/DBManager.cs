@@ -5,6 +5,7 @@ using UnityEngine.Networking;
 public class DBManager : MonoBehaviour
 {
     public static string username, email, level, exp, coins, inv;
+    public string serverAddress = "http://rallevan.example/mafia/php/"; //address of the account service
     bool updated = false;
 
     public void Start() {
@@ -30,7 +31,7 @@ public class DBManager : MonoBehaviour
         form.AddField(type.ToLower(), type);
         form.AddField("session", PlayerPrefs.GetString("session"));
         form.AddField("password", PlayerPrefs.GetString("password"));
-        using (UnityWebRequest www = UnityWebRequest.Post("http://rallevan.example/mafia/php/recieve.php", form))
+        using (UnityWebRequest www = UnityWebRequest.Post(serverAddress + "recieve.php", form))
         {
             yield return www.SendWebRequest();
             if (www.result != UnityWebRequest.Result.Success)
@@ -106,7 +107,7 @@ public class DBManager : MonoBehaviour
         }
         form.AddField("session", PlayerPrefs.GetString("session"));
         form.AddField("password", PlayerPrefs.GetString("password"));
-        using (UnityWebRequest www = UnityWebRequest.Post("http://rallevan.example/mafia/php/send.php", form))
+        using (UnityWebRequest www = UnityWebRequest.Post(serverAddress + "send.php", form))
         {
             yield return www.SendWebRequest();
             if (www.result != UnityWebRequest.Result.Success)

@@ -364,7 +364,7 @@ namespace UnityEngine
         public static bool quit;
         public static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         internal static HashSet<KeyCode> heldBefore = new HashSet<KeyCode>();
-        internal static int frame;
+        public static int frame { get; private set; }
         internal static double time;
         internal static Scene activeScene;
         internal static readonly List<Scene> scenes = new List<Scene>();
@@ -374,6 +374,8 @@ namespace UnityEngine
         public static event Action WorldReset;
 
         public static void RegisterScene(string name, string path, Action build) => scenes.Add(new Scene { name = name, path = path, build = build });
+
+        public static List<GameObject> ActiveObjects() => World.ActiveObjects().ToList();
 
         public static void RegisterResource(string folder, Object asset) => resources.Add((folder, asset));
 
