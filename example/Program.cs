@@ -46,6 +46,18 @@ public static class Program
 
     public static void Do(string line)
     {
+        try
+        {
+            Run(line);
+        }
+        catch (Exception e)
+        {
+            Console.WriteLine($"{line}: failed: {e.Message}");
+        }
+    }
+
+    static void Run(string line)
+    {
         string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0 || words[0].StartsWith("#"))
         {
@@ -59,20 +71,20 @@ public static class Program
                 {
                     EngineHost.Frame();
                 }
-                Button button = Find(rest)?.GetComponent<Button>();
-                if (button && button.interactable)
+                Button button = Require(rest).GetComponent<Button>();
+                if (button.interactable)
                 {
                     button.onClick.Invoke();
                 }
                 else
                 {
-                    Console.WriteLine("no clickable button at " + rest);
+                    Console.WriteLine(rest + ": not clickable");
                 }
                 EngineHost.Frame();
                 break;
             case "type":
                 string path = words[1];
-                Find(path).GetComponent<TMP_InputField>().text = rest.Substring(path.Length).Trim();
+                Require(path).GetComponent<TMP_InputField>().text = rest.Substring(path.Length).Trim();
                 break;
             case "key":
                 Hold(words.Skip(1), () => EngineHost.Frame());
@@ -92,7 +104,7 @@ public static class Program
                 break;
             case "call":
                 string[] method = words[2].Split('.');
-                Invoke(Find(words[1]).GetComponents<Component>().First(c => c.GetType().Name == method[0]), method[1], words.Skip(3));
+                Invoke(Require(words[1]).GetComponents<Component>().First(c => c.GetType().Name == method[0]), method[1], words.Skip(3));
                 break;
             case "serve":
                 NetworkManager.singleton.StartServer();
@@ -119,7 +131,7 @@ public static class Program
                 remotes.Remove(words[1]);
                 break;
             case "show":
-                foreach (GameObject o in rest.Length > 0 ? new[] { Find(rest) } : EngineHost.ActiveObjects().Where(o => o.transform.parent == null).ToArray())
+                foreach (GameObject o in rest.Length > 0 ? new[] { Require(rest) } : EngineHost.ActiveObjects().Where(o => o.transform.parent == null).ToArray())
                 {
                     Show(o, 0);
                 }
@@ -185,7 +197,8 @@ public static class Program
     public static GameObject Find(string path)
     {
         string[] parts = path.Split('/');
-        return EngineHost.ActiveObjects().Where(o => o.transform.parent == null).Select(o => Match(o, parts, 0)).FirstOrDefault(o => o);
+        return EngineHost.ActiveObjects().Where(o => o.transform.parent == null).Select(o => Match(o, parts, 0)).FirstOrDefault(o => o)
+            ?? throw new ArgumentException("nothing active at " + path);
     }
 
     static GameObject Match(GameObject o, string[] parts, int i)

@@ -69,8 +69,9 @@ public class InGameManager : NetworkBehaviour
     [Server]
     private void Update() {
         if (isServer) {
-            if (players.Count == NetworkServer.connections.Count) {
+            if (players.Count == NetworkServer.connections.Count && !gameStarted) {
                 gameStarted = true;
+                AssignRoles();
             }
         }
     }
@@ -275,22 +276,22 @@ public class InGameManager : NetworkBehaviour
     IEnumerator StartGame() {
             roundTimer = 30;
             currentTurn = Turn.Assembly;
+            GetComponent<SkyboxManager>().setDay = true;
             while (roundTimer > 0) {
             roundTimer -= 1;
                 yield return new WaitForSeconds(1f);
             }
-            GetComponent<SkyboxManager>().setDay = true;
         StartCoroutine(StartMafia());
     }
     IEnumerator StartMorning() {
         currentTurn = Turn.Assembly;
+        GetComponent<SkyboxManager>().setDay = true;
         yield return new WaitForSeconds(0f);
         roundTimer = 60;
         while (roundTimer > 0) {
             roundTimer -= 1;
             yield return new WaitForSeconds(1f);
         }
-        GetComponent<SkyboxManager>().setDay = true;
         StartCoroutine(StartMafia());
     }
     IEnumerator StartMafia() {
@@ -308,6 +309,7 @@ public class InGameManager : NetworkBehaviour
             if(!players[i].isDead) {
                 if (killed == null || players[i].kickVotes.Count > killed.kickVotes.Count) {
                     killed = players[i];
+                    tyPlayers.Clear();
                 }
                 if(players[i].kickVotes.Count == killed.kickVotes.Count) {
                     tyPlayers.Add(players[i]);

@@ -208,11 +208,11 @@ public class NetworkRoomPlayer : NetworkBehaviour
 
         if (IsReady) //if ready show unready text
         {
-            readyButton.GetComponentInChildren<TextMeshProUGUI>().text = "Unready"; //Sets the readyup button text to unready
+            readyButton.GetComponentInChildren<TextMeshProUGUI>(true).text = "Unready"; //Sets the readyup button text to unready
         }
         else //else show ready text
         {
-            readyButton.GetComponentInChildren<TextMeshProUGUI>().text = "Ready"; //Sets the ready button text to ready
+            readyButton.GetComponentInChildren<TextMeshProUGUI>(true).text = "Ready"; //Sets the ready button text to ready
         }
 
         // Called after the flag changes so the room sees the new state.

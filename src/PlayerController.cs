@@ -368,7 +368,7 @@ public class PlayerController : NetworkBehaviour
     }
 
     public void TellRole(PlayerRole role, string displayName){
-
+        Debug.Log(displayName + " is " + role);
     }
 
     [Command]
