@@ -197,9 +197,10 @@ public static class Program
     public static GameObject Find(string path)
     {
         string[] parts = path.Split('/');
-        return EngineHost.ActiveObjects().Where(o => o.transform.parent == null).Select(o => Match(o, parts, 0)).FirstOrDefault(o => o)
-            ?? throw new ArgumentException("nothing active at " + path);
+        return EngineHost.ActiveObjects().Where(o => o.transform.parent == null).Select(o => Match(o, parts, 0)).FirstOrDefault(o => o);
     }
+
+    static GameObject Require(string path) => Find(path) ?? throw new ArgumentException("nothing active at " + path);
 
     static GameObject Match(GameObject o, string[] parts, int i)
     {
