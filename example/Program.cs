@@ -193,7 +193,7 @@ public static class Program
         }
     }
 
-    // A path from a root through active objects; a part names an object or the text it shows.
+    // A path from a root through active objects; a part names an object, or a button by the text it shows.
     public static GameObject Find(string path)
     {
         string[] parts = path.Split('/');
@@ -204,7 +204,7 @@ public static class Program
 
     static GameObject Match(GameObject o, string[] parts, int i)
     {
-        if (o.name != parts[i] && o.GetComponentInChildren<TMP_Text>()?.text != parts[i])
+        if (o.name != parts[i] && !(o.GetComponent<Button>() && o.GetComponentInChildren<TMP_Text>()?.text == parts[i]))
         {
             return null;
         }

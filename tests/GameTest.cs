@@ -53,7 +53,30 @@ public abstract class GameTest : IDisposable
         }
     }
 
+    // The leader hosts once the profile has loaded; with players, remote players join (and ready).
+    protected void Host(int players = 0, bool ready = false)
+    {
+        Start("abc123");
+        Do("wait 0.1", "click " + Menu + "Main/Play", "click " + Menu + "Play/Landing/Create/Host");
+        for (int i = 1; i <= players; i++)
+        {
+            Do("join p" + i, ready ? "as p" + i + " CmdReadyUp" : "#");
+        }
+        Do("wait 0.1");
+    }
+
+    // Ten players in the map, every player spawned and the roles drawn.
+    protected void StartMatch()
+    {
+        Host(9, true);
+        Do("click " + Lobby + "Ready", "click " + Lobby + "Start", "wait 0.2");
+    }
+
+    protected const string Lobby = "RoomPlayer(Clone)/Lobby/";
+
     protected static T Get<T>(string path) => Program.Find(path).GetComponent<T>();
+
+    protected static string Text(string path) => Get<TMPro.TMP_Text>(path).text;
 
     protected static bool Shown(string path) => Program.Find(path) != null;
 
