@@ -78,7 +78,7 @@ public abstract class GameTest : IDisposable
 
     protected static string Text(string path) => Get<TMPro.TMP_Text>(path).text;
 
-    protected static bool Shown(string path) => Program.Find(path) != null;
+    protected static bool Shown(string path) => Program.Find(path.TrimEnd('/')) != null;
 
     public void Dispose()
     {
