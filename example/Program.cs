@@ -90,7 +90,7 @@ public static class Program
                 Hold(words.Skip(1), () => EngineHost.Frame());
                 break;
             case "hold":
-                Hold(words.Skip(1).Take(1), () => EngineHost.Run(Number(words[2])));
+                Hold(words.Skip(1).SkipLast(1), () => EngineHost.Run(Number(words[^1])));
                 break;
             case "mouse":
                 EngineHost.mouse = new Vector2(Number(words[1]), Number(words[2]));
