@@ -7,7 +7,6 @@ namespace Discord
 {
     public enum CreateFlags
     {
-        Default = 0,
         NoRequireDiscord = 1,
     }
 

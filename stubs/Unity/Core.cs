@@ -147,7 +147,6 @@ namespace UnityEngine
         internal bool keepOnLoad;
         public int layer;
         public Transform transform { get; }
-        public GameObject gameObject => this;
 
         public GameObject(string name = "New Game Object") : this(name, true)
         {
@@ -209,7 +208,7 @@ namespace UnityEngine
         public static GameObject Find(string name)
         {
             string[] path = name.Split('/');
-            foreach (GameObject start in World.ActiveObjects().Where(o => o.name == path[0]))
+            foreach (GameObject start in World.ActiveObjects().Where(o => o.name == path[0] && (path.Length == 1 || o.transform.parent == null)))
             {
                 Transform t = start.transform;
                 for (int i = 1; i < path.Length && t != null; i++)
@@ -344,8 +343,6 @@ namespace UnityEngine
             }
             return t;
         }
-
-        public Transform GetChild(int index) => children[index];
 
         public int GetSiblingIndex() => parentTransform == null ? World.roots.IndexOf(gameObject) : parentTransform.children.IndexOf(this);
 

@@ -52,7 +52,6 @@ namespace UnityEngine
         public static float deltaTime => EngineHost.step;
         public static float fixedDeltaTime => EngineHost.step;
         public static float unscaledDeltaTime => EngineHost.step;
-        public static float time => (float)EngineHost.time;
     }
 
     public static class Input
