@@ -135,7 +135,10 @@ namespace Mirror
             };
         }
 
-        static IEnumerable<NetworkBehaviour> Behaviours(NetworkIdentity identity) => identity.gameObject.GetComponents<NetworkBehaviour>().ToList();
+        static List<NetworkBehaviour> Behaviours(NetworkIdentity identity) => identity.gameObject.GetComponents<NetworkBehaviour>().ToList();
+
+        static void Each(NetworkIdentity identity, Action<NetworkBehaviour> call) =>
+            Behaviours(identity).ForEach(nb => World.Safe(() => { call(nb); return null; }));
 
         public static void Spawn(GameObject obj, NetworkConnection ownerConnection = null)
         {
@@ -148,18 +151,15 @@ namespace Mirror
             identity.netId = nextNetId++;
             identity.connectionToClient = ownerConnection;
             spawned[identity.netId] = identity;
-            foreach (NetworkBehaviour nb in Behaviours(identity))
+            Each(identity, nb => nb.seen = Hooks(nb.GetType()).ToDictionary(h => h.field, h => h.field.GetValue(nb)));
+            Each(identity, nb => nb.OnStartServer());
+            if (NetworkClient.active)
             {
-                nb.seen = Hooks(nb.GetType()).ToDictionary(h => h.field, h => h.field.GetValue(nb));
-                World.Safe(() => { nb.OnStartServer(); return null; });
+                Each(identity, nb => nb.OnStartClient());
             }
-            foreach (NetworkBehaviour nb in NetworkClient.active ? Behaviours(identity) : new NetworkBehaviour[0])
+            if (identity.hasAuthority)
             {
-                World.Safe(() => { nb.OnStartClient(); return null; });
-            }
-            foreach (NetworkBehaviour nb in identity.hasAuthority ? Behaviours(identity) : new NetworkBehaviour[0])
-            {
-                World.Safe(() => { nb.OnStartAuthority(); return null; });
+                Each(identity, nb => nb.OnStartAuthority());
             }
             Spawned?.Invoke(identity);
         }
@@ -169,10 +169,7 @@ namespace Mirror
             NetworkIdentity identity = obj.GetComponent<NetworkIdentity>();
             if (identity && spawned.Remove(identity.netId) && NetworkClient.active)
             {
-                foreach (NetworkBehaviour nb in Behaviours(identity))
-                {
-                    World.Safe(() => { nb.OnStopClient(); return null; });
-                }
+                Each(identity, nb => nb.OnStopClient());
             }
             UnityEngine.Object.Destroy(obj);
         }
