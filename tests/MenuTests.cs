@@ -35,16 +35,16 @@ public class MenuTests : GameTest
     [Fact]
     public void PresenceFollowsTheMenusTheLobbyAndLeaving()
     {
-        Host();
-        Do("click " + Menu + "Main/Profile", "join p1", "wait 0.1", "click " + Lobby + "Leave");
-        string[] lines = Log.Split('\n').Where(l => l.StartsWith("Discord presence: ")).Select(l => l.Split(" | elapsed")[0].Trim()).ToArray();
-        Assert.Equal(new[]
+        Start();
+        foreach (string panel in new[] { "Profile", "Settings", "Shop", "Play" })
         {
-            "Discord presence: Chilling in the Main Menu | Searching for a game",
-            "Discord presence: Chilling in the Main Menu | Waiting for players (1/10)",
-            "Discord presence: Chilling in the Main Menu | Waiting for players (2/10)",
-            "Discord presence: Chilling in the Main Menu | In the Lobby",
-        }, lines.Distinct());
+            Do("click " + Menu + "Main/" + panel, "click " + Menu + panel + "/Back");
+        }
+        Do("click " + Menu + "Main/Play", "click " + Menu + "Play/Landing/Create/Host", "join p1", "wait 0.1", "click " + Lobby + "Leave");
+        string[] lines = Log.Split('\n').Where(l => l.StartsWith("Discord presence: ")).Select(l => l.Split(" | elapsed")[0].Trim()).ToArray();
+        Assert.Equal(new[] { "Checking the profile", "Main Menu", "Changing some settings", "Main Menu", "Checking the shop out", "Main Menu",
+            "Searching for a game", "Main Menu", "Searching for a game", "Waiting for players (1/10)", "Waiting for players (2/10)", "In the Lobby" }
+            .Select(state => "Discord presence: Chilling in the Main Menu | " + state), lines.Where((l, i) => i == 0 || l != lines[i - 1]));
         Assert.Contains("elapsed since", Log);
     }
 
