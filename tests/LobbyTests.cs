@@ -22,13 +22,15 @@ public class LobbyTests : GameTest
     [Fact]
     public void JoiningConnectsToTheTypedAddressOrGivesJoinBack()
     {
-        Start();
+        Start("abc123");
+        Do("wait 0.1");
         string join = Menu + "Play/Landing/Join/ByCode/";
         Do("click " + Menu + "Main/Play", "click " + Menu + "Play/JoinTab", "type " + join + "Address nowhere.invalid", "click " + join + "Join");
         Do("wait 0.1");
         Assert.True(Get<Button>(join + "Join").interactable && !Shown(Lobby));
-        Do("serve", "type " + join + "Address localhost", "click " + join + "Join");
-        Assert.True(Shown(Lobby + "Ready") && !Shown(Menu + "Play/Landing"));
+        Do("serve", "join bob", "type " + join + "Address localhost", "click " + join + "Join", "wait 0.1");
+        Assert.True(Shown(Lobby + "Ready") && !Shown(Menu + "Play/Landing") && !Shown(Lobby + "Start"));
+        Assert.Equal(new[] { "bob", "Alice" }, Rows("Name").Take(2));
     }
 
     [Fact]

@@ -137,7 +137,7 @@ namespace Mirror
 
         static List<NetworkBehaviour> Behaviours(NetworkIdentity identity) => identity.gameObject.GetComponents<NetworkBehaviour>().ToList();
 
-        static void Each(NetworkIdentity identity, Action<NetworkBehaviour> call) =>
+        internal static void Each(NetworkIdentity identity, Action<NetworkBehaviour> call) =>
             Behaviours(identity).ForEach(nb => World.Safe(() => { call(nb); return null; }));
 
         public static void Spawn(GameObject obj, NetworkConnection ownerConnection = null)
@@ -324,6 +324,11 @@ namespace Mirror
             OnStartClient();
             if (NetworkServer.Connect(NetworkClient.connection))
             {
+                // The objects the server already holds spawn on the new client before its own player.
+                foreach (NetworkIdentity identity in NetworkServer.spawned.Values.OrderBy(i => i.netId).ToList())
+                {
+                    NetworkServer.Each(identity, nb => nb.OnStartClient());
+                }
                 OnClientConnect(NetworkClient.connection);
             }
             else
