@@ -13,35 +13,35 @@ public class AssignRole : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        villgers = players;
+        villgers = new List<string>(players);
         for (int i = 0; i < 6; i++)
         {
-            int rand = 0;
-            while (rand == 0)
+            int rand = -1;
+            while (rand == -1)
             {
                 rand = UnityEngine.Random.Range(0, players.Count);
                 if (this.selected.Contains(players[rand]))
                 {
-                    rand = 0;
+                    rand = -1;
                 }
             }
             if (!this.selected.Contains(players[rand]))
             {
                 this.selected.Add(players[rand]);
-                villgers.Remove(this.villgers[rand]);
+                villgers.Remove(players[rand]);
             }
         }
 
         //Mafia
         for (int i = 0; i < 3; i++)
         {
-            int rand = 0;
-            while (rand == 0)
+            int rand = -1;
+            while (rand == -1)
             {
                 rand = UnityEngine.Random.Range(0, selected.Count);
                 if (this.mafia.Contains(selected[rand]))
                 {
-                    rand = 0;
+                    rand = -1;
                 }
             }
             if (!this.mafia.Contains(selected[rand]))

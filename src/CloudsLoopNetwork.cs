@@ -13,7 +13,7 @@ public class CloudsLoopNetwork : NetworkBehaviour
     [SyncVar]
     bool canAdd = true;
    
-        [Server]
+        [ServerCallback]
         private void Update()
         {
             if (Vector3.Distance(cloudslist[0].transform.position, endPos) > 1)

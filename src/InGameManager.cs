@@ -66,7 +66,7 @@ public class InGameManager : NetworkBehaviour
         CmdStartRounds();
         yield return new WaitUntil(() => players.Count == 1);
     }
-    [Server]
+    [ServerCallback]
     private void Update() {
         if (isServer) {
             if (players.Count == NetworkServer.connections.Count && !gameStarted) {
@@ -85,11 +85,11 @@ public class InGameManager : NetworkBehaviour
     public void AssignRoles() {
         villgers = players.ToList();
         for (int i = 0; i < 6; i++) {
-            int rand = 0;
-            while (rand == 0) {
+            int rand = -1;
+            while (rand == -1) {
                 rand = UnityEngine.Random.Range(0, villgers.Count);
                 if (selected.Contains(villgers[rand]))
-                    rand = 0;
+                    rand = -1;
             }
             if (!selected.Contains(villgers[rand])) {
                 selected.Add(villgers[rand]);
@@ -97,11 +97,11 @@ public class InGameManager : NetworkBehaviour
             }
         }
         for (int i = 0; i < 3; i++) {
-            int rand = 0;
-            while (rand == 0) {
+            int rand = -1;
+            while (rand == -1) {
                 rand = UnityEngine.Random.Range(0, selected.Count);
                 if(mafia.Contains(selected[rand]))
-                    rand = 0;
+                    rand = -1;
             }
             if (!mafia.Contains(selected[rand])) {
                 mafia.Add(selected[rand]);
@@ -222,50 +222,55 @@ public class InGameManager : NetworkBehaviour
     #endregion
 
     #region role Related
-    [Command]
-    public void CmdOnVote(PlayerController player) {
-        if (player == myPlayer) return;
-        RpcOnVote(player.netIdentity, myPlayer.netIdentity);
+    [Command(requiresAuthority = false)]
+    public void CmdOnVote(PlayerController player, NetworkConnectionToClient sender = null) {
+        PlayerController caller = players.Find(p => p.connectionToClient == sender);
+        if (player == caller || player.kickVotes.Contains(caller)) return;
+        RpcOnVote(player.netIdentity, caller.netIdentity);
     }
-    [ClientRpc]
+    [Server]
     public void RpcOnVote(NetworkIdentity playerIdentity, NetworkIdentity myIdentity) {
         playerIdentity.GetComponent<PlayerController>().kickVotes.Add(myIdentity.GetComponent<PlayerController>());
         Debug.Log("Stark ass red");
     }
-    [Command]
-    public void CmdOnKill(PlayerController player) {
-        if (player == myPlayer) return;
-        RpcOnKill(player.netIdentity, myPlayer.netIdentity);
+    [Command(requiresAuthority = false)]
+    public void CmdOnKill(PlayerController player, NetworkConnectionToClient sender = null) {
+        PlayerController caller = players.Find(p => p.connectionToClient == sender);
+        if (player == caller || player.killVotes.Contains(caller) || caller.playerRole != PlayerRole.Mafia || currentTurn != Turn.Mafia) return;
+        RpcOnKill(player.netIdentity, caller.netIdentity);
     }
-    [ClientRpc]
+    [Server]
     public void RpcOnKill(NetworkIdentity playerIdentity, NetworkIdentity myIdentity) {
         playerIdentity.GetComponent<PlayerController>().killVotes.Add(myIdentity.GetComponent<PlayerController>());
     }
-    [Command]
-    public void CmdOnHeal(PlayerController player) {
-        if (player == myPlayer) return;
-        RpcOnHeal(player.netIdentity, myPlayer.netIdentity);
+    [Command(requiresAuthority = false)]
+    public void CmdOnHeal(PlayerController player, NetworkConnectionToClient sender = null) {
+        PlayerController caller = players.Find(p => p.connectionToClient == sender);
+        if (player == caller || caller.playerRole != PlayerRole.Doctor || currentTurn != Turn.Doctor) return;
+        RpcOnHeal(player.netIdentity, caller.netIdentity);
     }
-    [ClientRpc]
+    [Server]
     public void RpcOnHeal(NetworkIdentity playerIdentity, NetworkIdentity myIdentity) {
         playerIdentity.GetComponent<PlayerController>().isSaved = true;
     }
-    [Command]
-    public void CmdOnTake(PlayerController player) {
-        if (player == myPlayer) return;
-        RpcOnTake(player.netIdentity, myPlayer.netIdentity);
+    [Command(requiresAuthority = false)]
+    public void CmdOnTake(PlayerController player, NetworkConnectionToClient sender = null) {
+        PlayerController caller = players.Find(p => p.connectionToClient == sender);
+        if (player == caller || caller.playerRole != PlayerRole.Vengeful || currentTurn != Turn.Vengeful) return;
+        RpcOnTake(player.netIdentity, caller.netIdentity);
     }
-    [ClientRpc]
+    [Server]
     public void RpcOnTake(NetworkIdentity playerIdentity, NetworkIdentity myIdentity) {
         playerIdentity.GetComponent<PlayerController>().Kill();
     }
-    [Command]
-    public void CmdOnWatch(PlayerController player) {
-        if (player == myPlayer) return;
-        RpcOnWatch(player.netIdentity, myPlayer.netIdentity);
+    [Command(requiresAuthority = false)]
+    public void CmdOnWatch(PlayerController player, NetworkConnectionToClient sender = null) {
+        PlayerController caller = players.Find(p => p.connectionToClient == sender);
+        if (player == caller || caller.playerRole != PlayerRole.Wizard || currentTurn != Turn.Wizard) return;
+        RpcOnWatch(sender, player.netIdentity, caller.netIdentity);
     }
-    [ClientRpc]
-    public void RpcOnWatch(NetworkIdentity playerIdentity, NetworkIdentity myIdentity) {
+    [TargetRpc]
+    public void RpcOnWatch(NetworkConnection target, NetworkIdentity playerIdentity, NetworkIdentity myIdentity) {
         myIdentity.GetComponent<PlayerController>().TellRole(playerIdentity.GetComponent<PlayerController>().playerRole, playerIdentity.GetComponent<PlayerController>().DisplayName);
     }
     #endregion
@@ -307,11 +312,11 @@ public class InGameManager : NetworkBehaviour
         List<PlayerController> tyPlayers = new List<PlayerController>();
         for (int i = 0; i < players.Count; i++) {
             if(!players[i].isDead) {
-                if (killed == null || players[i].kickVotes.Count > killed.kickVotes.Count) {
+                if (killed == null || players[i].killVotes.Count > killed.killVotes.Count) {
                     killed = players[i];
                     tyPlayers.Clear();
                 }
-                if(players[i].kickVotes.Count == killed.kickVotes.Count) {
+                if(players[i].killVotes.Count == killed.killVotes.Count) {
                     tyPlayers.Add(players[i]);
                     if (!tyPlayers.Contains(killed))
                         tyPlayers.Add(killed);
@@ -319,10 +324,13 @@ public class InGameManager : NetworkBehaviour
             }
         }
         if(tyPlayers.Count >= mafia.Count-1) {
-            int randKill = UnityEngine.Random.Range(0, 2);
+            int randKill = UnityEngine.Random.Range(0, tyPlayers.Count);
             tyPlayers[randKill].Kill();
         } else {
             killed.Kill();
+        }
+        for (int i = 0; i < players.Count; i++) {
+            players[i].killVotes.Clear();
         }
         StartCoroutine(StartDoctor());
     }

@@ -73,6 +73,11 @@ public class PlayerController : NetworkBehaviour
         Physics.IgnoreCollision(characterCollision, characterCollisionBlocker, true);
     }
 
+    public override void OnStartServer()
+    {
+        myPlayer = GetComponent<PlayerController>();
+    }
+
     public override void OnStartClient()
     {
         if (!hasAuthority){
@@ -208,7 +213,7 @@ public class PlayerController : NetworkBehaviour
         this.gameObject.name = newName;
     }
 
-    [Client]
+    [ClientCallback]
     private void Update()
     {
         if (!hasAuthority) { return; }
@@ -250,6 +255,8 @@ public class PlayerController : NetworkBehaviour
         userName.text = DisplayName;
         roleName.text = playerRole.ToString();
 
+        if (gameManager == null) { return; } //the manager is not synced yet in the first frames
+
         System.TimeSpan time = System.TimeSpan.FromSeconds(gameManager.roundTimer);
 
         if (gameManager.currentTurn == InGameManager.Turn.Assembly) {
@@ -267,7 +274,7 @@ public class PlayerController : NetworkBehaviour
         gameManager.pausePanel.SetActive(isPaused);
     }
 
-    [Client]
+    [ClientCallback]
     private void FixedUpdate()
     {
         if (!hasAuthority) { return; }
@@ -290,8 +297,9 @@ public class PlayerController : NetworkBehaviour
             Jump();
         }
 
-        if (Input.GetKeyDown("p"))
+        if (Input.GetKeyDown("p") && !buttonsAdded)
         {
+            buttonsAdded = true;
             AddButtons();
         }
     }
@@ -320,7 +328,7 @@ public class PlayerController : NetworkBehaviour
     {
         inputAxis = new Vector2(Input.GetAxisRaw("Horizontal"), Input.GetAxisRaw("Vertical"));
 
-        if (isGrounded && inputAxis.magnitude == 0) {
+        if (isGrounded && inputAxis.magnitude == 0 && rb.velocity.y <= 0) {
             rb.isKinematic = true;
         }
         else {
@@ -356,6 +364,7 @@ public class PlayerController : NetworkBehaviour
     }
     void Jump()
     {
+        rb.isKinematic = false; //a kinematic body ignores the jump's force
         // Resets the y velocity so when you jump if you are falling, you will not go insane
         rb.velocity = new Vector3(rb.velocity.x, 0, rb.velocity.z);
 
@@ -374,7 +383,7 @@ public class PlayerController : NetworkBehaviour
     [Command]
     public void CmdOnVote(PlayerController player)
     {
-        if (player == myPlayer)
+        if (player == myPlayer || player.kickVotes.Contains(myPlayer))
         {
             return;
         }
@@ -383,7 +392,7 @@ public class PlayerController : NetworkBehaviour
     }
     [Command]
     public void CmdOnKill(PlayerController player){
-        if (player == myPlayer)
+        if (player == myPlayer || player.killVotes.Contains(myPlayer) || playerRole != PlayerRole.Mafia || gameManager.currentTurn != InGameManager.Turn.Mafia)
         {
             return;
         }
@@ -393,7 +402,7 @@ public class PlayerController : NetworkBehaviour
     }
     [Command]
     public void CmdOnHeal(PlayerController player){
-        if (player == myPlayer)
+        if (player == myPlayer || playerRole != PlayerRole.Doctor || gameManager.currentTurn != InGameManager.Turn.Doctor)
         {
             return;
         }
@@ -401,7 +410,7 @@ public class PlayerController : NetworkBehaviour
     }
     [Command]
     public void CmdOnTake(PlayerController player){
-        if (player == myPlayer)
+        if (player == myPlayer || playerRole != PlayerRole.Vengeful || gameManager.currentTurn != InGameManager.Turn.Vengeful)
         {
             return;
         }
@@ -410,10 +419,10 @@ public class PlayerController : NetworkBehaviour
     }
     [Command]
     public void CmdOnWatch(PlayerController player){
-        if (player == myPlayer)
+        if (player == myPlayer || playerRole != PlayerRole.Wizard || gameManager.currentTurn != InGameManager.Turn.Wizard)
         {
             return;
         }
-        GetComponent<PlayerController>().TellRole(player.netIdentity.GetComponent<PlayerController>().playerRole, player.netIdentity.GetComponent<PlayerController>().DisplayName);
+        GetComponent<VoteManager>().RpcOnWatch(player.netIdentity, netIdentity); //only the watcher's client is told
     }
 }

@@ -22,8 +22,11 @@ public class ScreenShot : MonoBehaviour
     public void SaveTexture()
     {
 
-        byte[] bytes = toTexture2D(rt).EncodeToPNG();
-        System.IO.File.WriteAllBytes("C:/Mafia/ScreenShots/SavedScreen.png", bytes);
+        Texture2D tex = toTexture2D(rt);
+        byte[] bytes = tex.EncodeToPNG();
+        Destroy(tex); //the texture is made anew for each screenshot
+        System.IO.Directory.CreateDirectory("C:/Mafia/ScreenShots");
+        System.IO.File.WriteAllBytes("C:/Mafia/ScreenShots/SavedScreen" + System.DateTime.Now.ToString("yyyyMMdd-HHmmss-fffffff") + ".png", bytes); //one file for each screenshot
 
     }
     Texture2D toTexture2D(RenderTexture rTex)

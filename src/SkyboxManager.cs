@@ -49,18 +49,22 @@ public class SkyboxManager : NetworkBehaviour {
     }
 
     //updates the skybox and day/night mode based on our sync var
-    [Server]
+    [ServerCallback]
     private void Update()
     {
         //if it is night and it didn't set the night already, then set night
         if (setDay == false && isAlreadyNight == false)
         {
+            isAlreadyNight = true;
+            isAlreadyDay = false;
             RpcTimeToNight();
         }
         
         //if it is day and it didn't set the day already, then set day
         if(setDay == true && isAlreadyDay == false)
         {
+            isAlreadyNight = false;
+            isAlreadyDay = true;
             RpcTimeToDay();
         }
         
@@ -80,6 +84,7 @@ public class SkyboxManager : NetworkBehaviour {
     [ClientRpc]
     public void RpcTimeToNight()
     {
+        blend = skyboxMat.GetTextureOffset("_MainTex"); //a client's blend is not refreshed by the server's Update
         isAlreadyNight = true;
         isAlreadyDay = false;
 
@@ -103,6 +108,7 @@ public class SkyboxManager : NetworkBehaviour {
     [ClientRpc]
     public void RpcTimeToDay()
     {
+        blend = skyboxMat.GetTextureOffset("_MainTex"); //a client's blend is not refreshed by the server's Update
         isAlreadyNight = false;
         isAlreadyDay = true;
 

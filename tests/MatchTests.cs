@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Mirror;
 using UnityEngine;
 using Xunit;
@@ -11,6 +13,7 @@ public class MatchTests : GameTest
     static PlayerController[] Players => EngineHost.ActiveObjects().Select(o => o.GetComponent<PlayerController>()).Where(p => p).ToArray();
     static PlayerController Player(string name) => Players.Single(p => p.DisplayName == name);
     static InGameManager Manager => Get<InGameManager>("Manager");
+    static PlayerController[] NotMafia => Players.Where(p => p.playerRole != PlayerRole.Mafia).ToArray();
 
     [Fact]
     public void EachPlayerGetsItsOwnHouseAndStandsAtItsTarget()
@@ -49,16 +52,36 @@ public class MatchTests : GameTest
     }
 
     [Fact]
+    public void SixPlayersAreEnoughForEveryRoleButVillager()
+    {
+        Host(5, true);
+        Task start = Task.Run(() => Do("click " + Lobby + "ForceStart", "wait 0.2"));
+        Assert.True(start.Wait(TimeSpan.FromSeconds(30)), "the draw never ends");
+        Assert.Equal(new[] { PlayerRole.Mafia, PlayerRole.Mafia, PlayerRole.Mafia, PlayerRole.Doctor, PlayerRole.Wizard, PlayerRole.Vengeful },
+            Players.Select(p => p.playerRole).OrderBy(r => r));
+    }
+
+    [Fact]
     public void TurnsRunRoundAndTheMostVotedPlayerDiesAtTheEndOfTheMafiaTurn()
     {
         StartMatch();
         SkyboxManager sky = Get<SkyboxManager>("Manager");
-        Do("as p1 CmdOnVote p5", "wait 30.5");
+        PlayerController[] mafia = Manager.mafia.ToArray(), others = NotMafia;
+        foreach (PlayerController voter in Players.Where(p => p != others[2]).Take(3))
+        {
+            voter.CmdOnVote(others[2]);
+        }
+        mafia[0].CmdOnKill(others[0]);
+        Do("wait 30.5");
         Assert.Equal(InGameManager.Turn.Mafia, Manager.currentTurn);
+        foreach ((int m, int target) in new[] { (0, 0), (0, 0), (1, 0), (2, 0), (0, 1), (1, 1) })
+        {
+            mafia[m].CmdOnKill(others[target]);
+        }
         Do("wait 2");
         Assert.Equal(((Color32)sky.sceneLight.color, 1.5f), (sky.nightSceneLightColor, sky.skyboxMat.GetTextureOffset("_MainTex").x));
         Do("wait 58");
-        Assert.Equal(new[] { "p5" }, Players.Where(p => p.isDead).Select(p => p.DisplayName));
+        Assert.Equal(new[] { others[0] }, Players.Where(p => p.isDead));
         var turns = new[] { InGameManager.Turn.Doctor, InGameManager.Turn.Wizard, InGameManager.Turn.Vengeful, InGameManager.Turn.Assembly };
         foreach (InGameManager.Turn turn in turns)
         {
@@ -66,7 +89,10 @@ public class MatchTests : GameTest
             Do("wait 60");
         }
         Assert.Equal(InGameManager.Turn.Mafia, Manager.currentTurn);
-        Do("wait 121");
+        mafia[2].CmdOnKill(others[2]);
+        Do("wait 60");
+        Assert.True(others[2].isDead && !others[1].isDead);
+        Do("wait 61");
         Manager.vengeful.Kill();
         Do("wait 59");
         Assert.Equal(InGameManager.Turn.Assembly, Manager.currentTurn);
@@ -78,28 +104,43 @@ public class MatchTests : GameTest
     public void ATieIsDrawnAmongTheTiedPlayers()
     {
         StartMatch();
-        Do("as p1 CmdOnVote p2", "as p3 CmdOnVote p2", "as p4 CmdOnVote p6", "as p5 CmdOnVote p6", "wait 91");
+        PlayerController[] mafia = Manager.mafia.ToArray(), others = NotMafia;
+        Do("wait 30.5");
+        for (int i = 0; i < 3; i++)
+        {
+            mafia[i].CmdOnKill(others[i]);
+        }
+        Do("wait 60");
         PlayerController dead = Assert.Single(Players, p => p.isDead);
-        Assert.Contains(dead.DisplayName, new[] { "p2", "p6" });
+        Assert.Contains(dead, others.Take(3));
     }
 
     [Fact]
     public void PAddsAButtonPerPlayerAndEachClickActsOnThatPlayerButNotOnYourself()
     {
         StartMatch();
-        Do("key P");
+        Do("key P", "wait 0.02", "key P");
         string[] panels = { "Vote", "Kill", "Watch", "Heal", "TakeDown" };
         Assert.All(panels, p => Assert.Equal(10, Program.Find(Hud + p + "/Body").transform.childCount));
-        Do("click " + Hud + "Vote/Body/p1", "click " + Hud + "Kill/Body/p2", "click " + Hud + "Watch/Body/p3",
-            "click " + Hud + "Heal/Body/p4", "click " + Hud + "TakeDown/Body/p5");
         PlayerController me = Player("Alice");
+        Do("click " + Hud + "Vote/Body/p1", "click " + Hud + "Vote/Body/p1", "click " + Hud + "Vote/Body/Alice", "click " + Hud + "TakeDown/Body/p5");
         Assert.Equal(new[] { me }, Player("p1").kickVotes);
+        Assert.True(me.kickVotes.Count == 0 && !Player("p5").isDead);
+        var actions = new[] { ("Kill", PlayerRole.Mafia, InGameManager.Turn.Mafia, "p2"), ("Watch", PlayerRole.Wizard, InGameManager.Turn.Wizard, "p3"),
+            ("Heal", PlayerRole.Doctor, InGameManager.Turn.Doctor, "p4"), ("TakeDown", PlayerRole.Vengeful, InGameManager.Turn.Vengeful, "p5") };
+        foreach ((string panel, PlayerRole role, InGameManager.Turn turn, string target) in actions)
+        {
+            (me.playerRole, Manager.currentTurn) = (role, turn);
+            Do("click " + Hud + panel + "/Body/Alice", "click " + Hud + panel + "/Body/" + target);
+        }
         Assert.Equal(new[] { me }, Player("p2").killVotes);
         Assert.Contains("p3 is " + Player("p3").playerRole, Log);
-        Assert.True(Player("p4").isSaved && Player("p5").isDead);
-        Do("click " + Hud + "Vote/Body/Alice", "click " + Hud + "TakeDown/Body/Alice", "click " + Hud + "Watch/Body/Alice");
-        Assert.True(me.kickVotes.Count == 0 && !me.isDead);
+        Assert.True(Player("p4").isSaved && Player("p5").isDead && !me.isDead && !me.isSaved);
         Assert.DoesNotContain("Alice is", Log);
+        Do("as p1 CmdOnVote p1");
+        Player("p2").GetComponent<VoteManager>().CmdOnVote(Player("p3"));
+        Assert.DoesNotContain(Player("p1"), Player("p1").kickVotes);
+        Assert.Equal(new[] { Player("p2") }, Player("p3").kickVotes);
     }
 
     [Fact]
@@ -127,6 +168,8 @@ public class MatchTests : GameTest
         }
         Assert.Equal("Landed", animator.playedState);
         Assert.True(me.transform.position.y < 0.2f && me.cam.localPosition.y < 1.5f);
+        Do("wait 0.5", "key Space", "wait 0.1");
+        Assert.True(me.transform.position.y > 0.2f);
     }
 
     [Fact]
@@ -196,12 +239,17 @@ public class MatchTests : GameTest
     }
 
     [Fact]
-    public void F2SavesABlankPngOfTheRenderTexturesSize()
+    public void F2SavesABlankPngOfTheRenderTexturesSizeInANewFileEachTime()
     {
         StartMatch();
-        File.Delete("C:/Mafia/ScreenShots/SavedScreen.png");
-        Do("key F2");
-        byte[] png = File.ReadAllBytes("C:/Mafia/ScreenShots/SavedScreen.png");
+        if (Directory.Exists("C:/Mafia/ScreenShots"))
+        {
+            Directory.Delete("C:/Mafia/ScreenShots", true);
+        }
+        Do("key F2", "wait 0.02", "key F2");
+        string[] shots = Directory.GetFiles("C:/Mafia/ScreenShots", "SavedScreen*.png");
+        Assert.Equal(2, shots.Length);
+        byte[] png = File.ReadAllBytes(shots[0]);
         Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4));
         Assert.Equal(new byte[] { 0, 0, 0, 64, 0, 0, 0, 36 }, png.Skip(16).Take(8));
     }

@@ -1,5 +1,5 @@
 // Stand-in for the Mirror networking library: one process, one world. The server, the host's own
-// client and remote players' connections live here; a [Command] or [ClientRpc] call simply runs,
+// client and remote players' connections live here; a [Command], [ClientRpc] or [TargetRpc] call simply runs,
 // and SyncVar hooks fire at the end of each frame for values that changed.
 using System;
 using System.Collections.Generic;
@@ -19,9 +19,14 @@ namespace Mirror
 
     public class CommandAttribute : Attribute
     {
+        public bool requiresAuthority = true;
     }
 
     public class ClientRpcAttribute : Attribute
+    {
+    }
+
+    public class TargetRpcAttribute : Attribute
     {
     }
 
@@ -34,6 +39,10 @@ namespace Mirror
     }
 
     public class ServerCallbackAttribute : Attribute
+    {
+    }
+
+    public class ClientCallbackAttribute : Attribute
     {
     }
 
@@ -52,6 +61,10 @@ namespace Mirror
         public bool isReady;
 
         public void Disconnect() => NetworkServer.Disconnect(this);
+    }
+
+    public class NetworkConnectionToClient : NetworkConnection
+    {
     }
 
     public class NetworkIdentity : MonoBehaviour
