@@ -31,7 +31,7 @@ public class CameraShake : MonoBehaviour
 
         Headbob(camMovementCounter, 4f, 4f);
         camMovementCounter += Time.deltaTime * 0.2f;
-        transform.rotation = Quaternion.Slerp(transform.localRotation, Quaternion.Euler(TargetCamRot), Time.deltaTime * 1);
+        transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.Euler(TargetCamRot), Time.deltaTime * 1);
     }
 
     private void Headbob(float p_z, float p_x_intensity, float p_y_intensity)

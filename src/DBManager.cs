@@ -5,7 +5,7 @@ using UnityEngine.Networking;
 public class DBManager : MonoBehaviour
 {
     public static string username, email, level, exp, coins, inv;
-    public string serverAddress = "http://rallevan.example/mafia/php/"; //address of the account service
+    public string serverAddress = "https://rallevan.example/mafia/php/"; //address of the account service
     bool updated = false;
 
     public void Start() {

@@ -21,6 +21,7 @@ public class Data : MonoBehaviour
         catch
         {
             Debug.Log("Something Went Wrong");
+            throw;
         }
     }
 

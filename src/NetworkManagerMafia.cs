@@ -54,7 +54,7 @@ public class NetworkManagerMafia : NetworkManager
     {
         if(Input.GetKey(KeyCode.LeftShift) && Input.GetKey(KeyCode.F) && Input.GetKey(KeyCode.S))
         {
-            if (SceneManager.GetActiveScene().path == menuScene)
+            if (NetworkServer.active && SceneManager.GetActiveScene().path == menuScene)
             {
                 ServerChangeScene("Scene_Map_Village");
             }

@@ -151,8 +151,9 @@ public class NetworkRoomPlayer : NetworkBehaviour
 
     /// <summary>
     /// Clears every row, then either hands the redraw to the locally owned player or, if this is
-    /// that player, fills one row per RoomPlayers entry. Example: with three players, rows 0 to 2
-    /// show names and Ready or Not Ready, and rows 3 to 9 keep the waiting text.
+    /// that player, sets its ready button's text and fills one row per RoomPlayers entry while rows
+    /// last. Example: with three players, rows 0 to 2 show names and Ready or Not Ready, and rows 3
+    /// to 9 keep the waiting text.
     /// </summary>
     private void UpdateDisplay()
     {
@@ -177,7 +178,8 @@ public class NetworkRoomPlayer : NetworkBehaviour
             return;
         }
 
-        for (int i = 0; i < Room.RoomPlayers.Count; i++)
+        readyButton.GetComponentInChildren<TextMeshProUGUI>(true).text = IsReady ? "Unready" : "Ready"; //The owner's ready button follows the synced ready state
+        for (int i = 0; i < Room.RoomPlayers.Count && i < playerNameTexts.Length; i++)
         {
             playerNameTexts[i].text = Room.RoomPlayers[i].DisplayName; //Sets the lobby list to show the name of the player
             playerReadyTexts[i].text = room.RoomPlayers[i].IsReady ? //Checks if the player is ready or not

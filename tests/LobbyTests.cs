@@ -44,6 +44,10 @@ public class LobbyTests : GameTest
         Do("drop p1", "wait 0.1");
         Assert.Equal(new[] { "Alice", "p2", "Waiting For Player...." }, Rows("Name").Take(3));
         Assert.Equal(new[] { "Not Ready", "Ready", "" }, Rows("Ready").Take(3));
+        NetworkManager.singleton.maxConnections = 100;
+        Do(Enumerable.Range(3, 9).Select(i => "join p" + i).Append("wait 0.1").ToArray());
+        Assert.Equal("p10", Rows("Name")[9]);
+        Assert.DoesNotContain("Exception", Log);
     }
 
     [Fact]
