@@ -119,7 +119,7 @@ public class MatchTests : GameTest
     public void PAddsAButtonPerPlayerAndEachClickActsOnThatPlayerButNotOnYourself()
     {
         StartMatch();
-        Do("key P", "wait 0.02", "key P");
+        Do("key P");
         string[] panels = { "Vote", "Kill", "Watch", "Heal", "TakeDown" };
         Assert.All(panels, p => Assert.Equal(10, Program.Find(Hud + p + "/Body").transform.childCount));
         PlayerController me = Player("Alice");
