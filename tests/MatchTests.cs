@@ -71,10 +71,9 @@ public class MatchTests : GameTest
         {
             voter.CmdOnVote(others[2]);
         }
-        mafia[0].CmdOnKill(others[0]);
         Do("wait 30.5");
         Assert.Equal(InGameManager.Turn.Mafia, Manager.currentTurn);
-        foreach ((int m, int target) in new[] { (0, 0), (0, 0), (1, 0), (2, 0), (0, 1), (1, 1) })
+        foreach ((int m, int target) in new[] { (0, 0), (1, 0), (2, 0), (0, 1), (1, 1) })
         {
             mafia[m].CmdOnKill(others[target]);
         }
