@@ -155,33 +155,33 @@ public class InGameManager : NetworkBehaviour
     public void AddButtons() {
         for (int i = 0; i < players.Count; i++) {
             InGameManager manager = GameObject.Find("Manager").GetComponent<InGameManager>();
-            GameObject temp = Instantiate(manager.playerUIButton, manager.voteBody.transform);
-            GameObject temp1 = Instantiate(manager.playerUIButton, manager.killBody.transform);
-            GameObject temp2 = Instantiate(manager.playerUIButton, manager.watchBody.transform);
-            GameObject temp3 = Instantiate(manager.playerUIButton, manager.healBody.transform);
-            GameObject temp4 = Instantiate(manager.playerUIButton, manager.takeDownBody.transform);
+            GameObject currentVote = Instantiate(manager.playerUIButton, manager.voteBody.transform);
+            GameObject currentKill = Instantiate(manager.playerUIButton, manager.killBody.transform);
+            GameObject currentWatch = Instantiate(manager.playerUIButton, manager.watchBody.transform);
+            GameObject currentHeal = Instantiate(manager.playerUIButton, manager.healBody.transform);
+            GameObject currentTakeOut = Instantiate(manager.playerUIButton, manager.takeDownBody.transform);
             PlayerController player = players[i];
-            temp.transform.SetParent(manager.voteBody.transform, false);
-            temp1.transform.SetParent(manager.killBody.transform, false);
-            temp2.transform.SetParent(manager.watchBody.transform, false);
-            temp3.transform.SetParent(manager.healBody.transform, false);
-            temp4.transform.SetParent(manager.takeDownBody.transform, false);
-            temp.transform.Find("Display Name").GetComponent<TextMeshProUGUI>().text = players[i].DisplayName;
-            temp1.transform.Find("Display Name").GetComponent<TextMeshProUGUI>().text = players[i].DisplayName;
-            temp2.transform.Find("Display Name").GetComponent<TextMeshProUGUI>().text = players[i].DisplayName;
-            temp3.transform.Find("Display Name").GetComponent<TextMeshProUGUI>().text = players[i].DisplayName;
-            temp4.transform.Find("Display Name").GetComponent<TextMeshProUGUI>().text = players[i].DisplayName;
-            temp.GetComponent<Button>().onClick.AddListener(() => manager.CmdOnVote(player));
-            temp1.GetComponent<Button>().onClick.AddListener(() => manager.CmdOnKill(player));
-            temp3.GetComponent<Button>().onClick.AddListener(() => manager.CmdOnHeal(player));
-            temp4.GetComponent<Button>().onClick.AddListener(() => manager.CmdOnTake(player));
-            temp2.GetComponent<Button>().onClick.AddListener(() => manager.CmdOnWatch(player));
-            NetworkServer.Spawn(temp);
-            NetworkServer.Spawn(temp1);
-            NetworkServer.Spawn(temp2);
-            NetworkServer.Spawn(temp3);
-            NetworkServer.Spawn(temp4);
-            RpcAddButtons(player.netIdentity, temp.GetComponent<NetworkIdentity>(), temp1.GetComponent<NetworkIdentity>(), temp2.GetComponent<NetworkIdentity>(), temp3.GetComponent<NetworkIdentity>(), temp4.GetComponent<NetworkIdentity>());
+            currentVote.transform.SetParent(manager.voteBody.transform, false);
+            currentKill.transform.SetParent(manager.killBody.transform, false);
+            currentWatch.transform.SetParent(manager.watchBody.transform, false);
+            currentHeal.transform.SetParent(manager.healBody.transform, false);
+            currentTakeOut.transform.SetParent(manager.takeDownBody.transform, false);
+            currentVote.transform.Find("Display Name").GetComponent<TextMeshProUGUI>().text = players[i].DisplayName;
+            currentKill.transform.Find("Display Name").GetComponent<TextMeshProUGUI>().text = players[i].DisplayName;
+            currentWatch.transform.Find("Display Name").GetComponent<TextMeshProUGUI>().text = players[i].DisplayName;
+            currentHeal.transform.Find("Display Name").GetComponent<TextMeshProUGUI>().text = players[i].DisplayName;
+            currentTakeOut.transform.Find("Display Name").GetComponent<TextMeshProUGUI>().text = players[i].DisplayName;
+            currentVote.GetComponent<Button>().onClick.AddListener(() => manager.CmdOnVote(player));
+            currentKill.GetComponent<Button>().onClick.AddListener(() => manager.CmdOnKill(player));
+            currentHeal.GetComponent<Button>().onClick.AddListener(() => manager.CmdOnHeal(player));
+            currentTakeOut.GetComponent<Button>().onClick.AddListener(() => manager.CmdOnTake(player));
+            currentWatch.GetComponent<Button>().onClick.AddListener(() => manager.CmdOnWatch(player));
+            NetworkServer.Spawn(currentVote);
+            NetworkServer.Spawn(currentKill);
+            NetworkServer.Spawn(currentWatch);
+            NetworkServer.Spawn(currentHeal);
+            NetworkServer.Spawn(currentTakeOut);
+            RpcAddButtons(player.netIdentity, currentVote.GetComponent<NetworkIdentity>(), currentKill.GetComponent<NetworkIdentity>(), currentWatch.GetComponent<NetworkIdentity>(), currentHeal.GetComponent<NetworkIdentity>(), currentTakeOut.GetComponent<NetworkIdentity>());
         }
     }
     [ClientRpc]
@@ -309,23 +309,23 @@ public class InGameManager : NetworkBehaviour
             yield return new WaitForSeconds(1f);
         }
         PlayerController killed = null;
-        List<PlayerController> tyPlayers = new List<PlayerController>();
+        List<PlayerController> tiedPlayers = new List<PlayerController>();
         for (int i = 0; i < players.Count; i++) {
             if(!players[i].isDead) {
                 if (killed == null || players[i].killVotes.Count > killed.killVotes.Count) {
                     killed = players[i];
-                    tyPlayers.Clear();
+                    tiedPlayers.Clear();
                 }
                 if(players[i].killVotes.Count == killed.killVotes.Count) {
-                    tyPlayers.Add(players[i]);
-                    if (!tyPlayers.Contains(killed))
-                        tyPlayers.Add(killed);
+                    tiedPlayers.Add(players[i]);
+                    if (!tiedPlayers.Contains(killed))
+                        tiedPlayers.Add(killed);
                 }
             }
         }
-        if(tyPlayers.Count >= mafia.Count-1) {
-            int randKill = UnityEngine.Random.Range(0, tyPlayers.Count);
-            tyPlayers[randKill].Kill();
+        if(tiedPlayers.Count >= mafia.Count-1) {
+            int randKill = UnityEngine.Random.Range(0, tiedPlayers.Count);
+            tiedPlayers[randKill].Kill();
         } else {
             killed.Kill();
         }

@@ -153,7 +153,7 @@ public class PlayerController : NetworkBehaviour
             GameObject currentKill = Instantiate(manager.playerUIButton, manager.killBody.transform);
             GameObject currentWatch = Instantiate(manager.playerUIButton, manager.watchBody.transform);
             GameObject currentHeal = Instantiate(manager.playerUIButton, manager.healBody.transform);
-            GameObject currenTakeOut = Instantiate(manager.playerUIButton, manager.takeDownBody.transform);
+            GameObject currentTakeOut = Instantiate(manager.playerUIButton, manager.takeDownBody.transform);
 
             PlayerController player = manager.players[i];
 
@@ -162,14 +162,14 @@ public class PlayerController : NetworkBehaviour
             currentKill.transform.SetParent(manager.killBody.transform, false);
             currentWatch.transform.SetParent(manager.watchBody.transform, false);
             currentHeal.transform.SetParent(manager.healBody.transform, false);
-            currenTakeOut.transform.SetParent(manager.takeDownBody.transform, false);
+            currentTakeOut.transform.SetParent(manager.takeDownBody.transform, false);
 
             // Set their Usernames
             currentVote.transform.Find("Display Name").GetComponent<TextMeshProUGUI>().text = player.DisplayName;
             currentKill.transform.Find("Display Name").GetComponent<TextMeshProUGUI>().text = player.DisplayName;
             currentWatch.transform.Find("Display Name").GetComponent<TextMeshProUGUI>().text = player.DisplayName;
             currentHeal.transform.Find("Display Name").GetComponent<TextMeshProUGUI>().text = player.DisplayName;
-            currenTakeOut.transform.Find("Display Name").GetComponent<TextMeshProUGUI>().text = player.DisplayName;
+            currentTakeOut.transform.Find("Display Name").GetComponent<TextMeshProUGUI>().text = player.DisplayName;
 
 
             // Assign them to a vote
@@ -182,7 +182,7 @@ public class PlayerController : NetworkBehaviour
             currentHeal.GetComponent<Button>().onClick.AddListener(() => CmdOnHeal(player));
 
             // Assign to a takeout
-            currenTakeOut.GetComponent<Button>().onClick.AddListener(() => CmdOnTake(player));
+            currentTakeOut.GetComponent<Button>().onClick.AddListener(() => CmdOnTake(player));
 
             // Assign to a watch
             currentWatch.GetComponent<Button>().onClick.AddListener(() => CmdOnWatch(player));
