@@ -62,12 +62,12 @@ public class AssignRole : MonoBehaviour
         }
         doctor = selected[medicN];
 
-        int venageN = 0;
-        while (venageN == medicN && medicN <= 3 || venageN == wizardN && medicN <= 3)
+        int vengefulN = 0;
+        while (vengefulN == medicN && medicN <= 3 || vengefulN == wizardN && medicN <= 3)
         {
-            venageN = Random.Range(0, selected.Count);
+            vengefulN = Random.Range(0, selected.Count);
         }
-        vengeful = selected[venageN];
+        vengeful = selected[vengefulN];
     }
 
     // Update is called once per frame
