@@ -17,10 +17,10 @@ public class ProfileData
         cash = 0;
     }
 
-    public ProfileData(string _u, int _l, int _xp, int _cash)
+    public ProfileData(string _username, int _level, int _xp, int _cash)
     {
-        username = _u;
-        level = _l;
+        username = _username;
+        level = _level;
         xp = _xp;
         cash = _cash;
     }
